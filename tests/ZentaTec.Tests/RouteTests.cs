@@ -21,8 +21,11 @@ namespace ZentaTec.Tests
         [Fact]
         public void BlankAddressIsRejected()
         {
-            Assert.Throws<ArgumentNullException>(() => new WebPanelForm("", SensorWebPage.Network));
-            Assert.Throws<ArgumentNullException>(() => new WebPanelForm(" \t", SensorWebPage.Network));
+            PanelTests.OnUiThread(() =>
+            {
+                Assert.Throws<ArgumentNullException>(() => new WebPanelForm("", SensorWebPage.Network));
+                Assert.Throws<ArgumentNullException>(() => new WebPanelForm(" \t", SensorWebPage.Network));
+            });
         }
     }
 }
