@@ -152,20 +152,23 @@ namespace ZentaTec
                         $"window.__nexusU=\"{u}\"; window.__nexusP=\"{p}\";");
                 }
 
-                // Auto-login sequence (no function defs)
+                // Auto-login sequence (no function defs); sessionStorage takes the flag to the next
+                // page, and a form is not sent again until a page without one shows.
                 await webView.CoreWebView2.ExecuteScriptAsync(@"
 (function(){
   try{
     var user = document.querySelector('input[name=""username""], input[type=""text""], input#username');
     var pass = document.querySelector('input[type=""password""], input#password, input[name=""password""]');
     var btn  = document.querySelector('button[type=""submit""], input[type=""submit""], button');
-    if (user && pass && btn && window.__nexusU !== undefined){
+    if (user && pass && btn && window.__nexusU !== undefined && !sessionStorage.__nexusLoginTried){
       user.value = window.__nexusU || '';
       pass.value = window.__nexusP || '';
       setTimeout(function(){ try{ btn.click(); }catch(e){} }, 50);
       window.__nexusJustLoggedIn = true;
+      sessionStorage.__nexusLoginTried = sessionStorage.__nexusJustLoggedIn = '1';
     } else {
       window.__nexusJustLoggedIn = false;
+      if (!pass) sessionStorage.removeItem('__nexusLoginTried');
     }
   }catch(e){}
 })();");
@@ -188,8 +191,9 @@ namespace ZentaTec
                 var got = webView.Source?.ToString() ?? string.Empty;
 
                 // ExecuteScriptAsync returns JSON, so the string arrives wrapped in quotes, hence
-                // the Trim.
-                var justLogged = await webView.CoreWebView2.ExecuteScriptAsync("window.__nexusJustLoggedIn ? '1' : '0'");
+                // the Trim. The login form's own page, marked by its window flag, leaves the flag.
+                var justLogged = await webView.CoreWebView2.ExecuteScriptAsync(
+                    "(function(){ var f = sessionStorage.__nexusJustLoggedIn && !window.__nexusJustLoggedIn; if (f) sessionStorage.removeItem('__nexusJustLoggedIn'); return f ? '1' : '0'; })()");
                 // After an auto-login that ended away from the target page, go to the target
                 // instead of wiring buttons; wiring then runs on that page's own load.
                 if (justLogged.Trim('"') == "1" &&

@@ -1,7 +1,7 @@
 #!/usr/bin/env python3
 """Stand-in for the sensor, a device with a web server, so the program's jobs can be tried on this
-machine. Serves the sensor's pages on 127.0.0.1 only: a login form (session cookie) guards every page
-but Logs.html, which asks for HTTP Basic instead. What the pages show is kept and computed here."""
+machine. Serves the sensor's pages on 127.0.0.1 only: every page but Logs.html, which asks for HTTP
+Basic instead, redirects to login.html until logged in (session cookie); a login lands on index.html. What the pages show is kept and computed here."""
 import argparse, base64, html, random, secrets, time
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 from urllib.parse import parse_qs
@@ -40,7 +40,7 @@ def body(page, server):
 class Sensor(BaseHTTPRequestHandler):
     def page(self):
         page = self.path.split("?")[0].lstrip("/") or "index.html"
-        return page if page in PAGES else None
+        return page if page in PAGES + ["login.html"] else None
 
     def send(self, status, text, headers=()):
         data = text.encode()
@@ -75,8 +75,10 @@ class Sensor(BaseHTTPRequestHandler):
                 if "Authorization" in self.headers:
                     log("failed login (basic)")
                 return self.send(401, "Unauthorized", [("WWW-Authenticate", 'Basic realm="sensor"')])
-        elif not self.logged_in():
+        elif page == "login.html":
             return self.login_form(page)
+        elif not self.logged_in():
+            return self.send(303, "", [("Location", "/login.html")])
         self.show(page, body(page, self.server))
 
     def do_POST(self):
@@ -91,7 +93,7 @@ class Sensor(BaseHTTPRequestHandler):
                 return self.login_form(page, "Wrong user name or password")
             session = secrets.token_hex(16)
             state["sessions"].add(session)
-            headers.append(("Set-Cookie", f"session={session}; Path=/"))
+            headers = [("Location", "/index.html"), ("Set-Cookie", f"session={session}; Path=/")]
             log("login")
         elif "name" in form:
             state["name"] = form["name"]

@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -49,14 +50,17 @@ namespace ZentaTec.Tests
         }
 
         [Fact]
-        public void WithoutUserNameThePanelStaysOnTheLoginForm()
+        public void WithoutTheRightUserNameThePanelStaysOnTheLoginForm()
         {
-            Open(SensorWebPage.Configuration, "", panel =>
-            {
-                Until(() => Page(panel).Contains("Configuration"));
-                Wait(1500);
-                Assert.Equal("true", Eval(panel, "!!document.querySelector('input[type=password]') && !document.body.innerText.includes('Wrong')"));
-            });
+            foreach (string user in new[] { "", "x" })
+                Open(SensorWebPage.Configuration, user, panel =>
+                {
+                    Until(() => Page(panel).Contains("Configuration"));
+                    Wait(1500);
+                    Assert.Equal("true", Eval(panel, "!!document.querySelector('input[type=password]')"));
+                });
+            var log = new WebClient { Credentials = new NetworkCredential("admin", "admin") }.DownloadString($"http://{_address}/Logs.html");
+            Assert.Single(Regex.Matches(log, "failed login"));
         }
 
         [Fact]
