@@ -1,7 +1,8 @@
 #!/usr/bin/env python3
 """Stand-in for the sensor, a device with a web server, so the program's jobs can be tried on this
 machine. Serves the sensor's pages on 127.0.0.1 only: every page but Logs.html, which asks for HTTP
-Basic instead, redirects to login.html until logged in (session cookie); a login lands on index.html. What the pages show is kept and computed here."""
+Basic instead, redirects to login.html until logged in (session cookie); a login lands on
+index.html. What the pages show is kept and computed here."""
 import argparse, base64, html, random, secrets, time
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 from urllib.parse import parse_qs
