@@ -122,13 +122,13 @@ namespace ZentaTec
         private async Task NavigateAsync()
         {
             string url = SensorWebRoutes.ResolveUrl(_baseIp, _page);
-            
+
             // Only the base address is shown; the open-in-browser button reuses this text, so it
             // opens the sensor's root, not the selected page.
             lblUrl.Text = "http://" + _baseIp;
 
             _desiredUrlAfterLogin ??= url; // remember target after login
-                                   webView.Source = new Uri(url);
+            webView.Source = new Uri(url);
 
             await Task.CompletedTask;
         }
@@ -206,7 +206,7 @@ namespace ZentaTec
                 }
 
                 await webView.CoreWebView2.ExecuteScriptAsync(
-                "window.__nexusWireCloseAfterSubmit && window.__nexusWireCloseAfterSubmit();");
+                    "window.__nexusWireCloseAfterSubmit && window.__nexusWireCloseAfterSubmit();");
             }
             catch { }
         }
